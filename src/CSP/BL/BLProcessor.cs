@@ -634,7 +634,7 @@ namespace CSP.BL
                         using (Storage.Message msg = new Storage.Message(pathNewFile, System.IO.FileAccess.Read))
                         {
                             Storage.Sender sender = msg.Sender;
-                            DateTime? sent = msg.SentOn;
+                            DateTime? sent = msg.SentOn?.DateTime;
 
                             string toEmail = msg.GetEmailRecipients(RecipientType.To, false, false);
                             string ccString = msg.GetEmailRecipients(RecipientType.Cc, false, false);
@@ -732,7 +732,7 @@ namespace CSP.BL
                         using (MsgReader.Outlook.Storage.Message msg = new MsgReader.Outlook.Storage.Message(response.filePath, FileAccess.Read))
                         {
                             MsgReader.Outlook.Storage.Sender sender = msg.Sender;
-                            DateTime? sent = msg.SentOn;
+                            DateTime? sent = msg.SentOn?.DateTime;
 
                             response.mailSubject = msg.Subject;
                             response.SenderEmailAddress = msg.Sender.Email;

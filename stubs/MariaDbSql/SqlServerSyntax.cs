@@ -1,0 +1,42 @@
+/*
+ * Stand-in glue for SQL Server: an EF6 command interceptor, registered in Web.config, that lets
+ * MariaDB (which replaces SQL Server here) run SQL written for SQL Server with the same meaning.
+ * In commands that name [dbo]. tables it drops the [dbo]. prefix, turns [name] quoting into
+ * `name`, GETDATE() - N (N days ago) into NOW() - INTERVAL N DAY and GETDATE() into NOW().
+ */
+using System.Data.Common;
+using System.Data.Entity.Infrastructure.Interception;
+using System.Text.RegularExpressions;
+
+namespace MariaDbSql
+{
+    public class SqlServerSyntax : DbCommandInterceptor
+    {
+        public override void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
+        {
+            Rewrite(command);
+        }
+
+        public override void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
+        {
+            Rewrite(command);
+        }
+
+        public override void ScalarExecuting(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
+        {
+            Rewrite(command);
+        }
+
+        static void Rewrite(DbCommand command)
+        {
+            string sql = command.CommandText;
+            if (sql == null || sql.IndexOf("[dbo].", System.StringComparison.OrdinalIgnoreCase) < 0)
+                return;
+            sql = Regex.Replace(sql, @"\[dbo\]\.", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"GETDATE\(\)\s*-\s*(\d+)", "(NOW() - INTERVAL $1 DAY)", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"GETDATE\(\)", "NOW()", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\[(\w+)\]", "`$1`");
+            command.CommandText = sql;
+        }
+    }
+}
