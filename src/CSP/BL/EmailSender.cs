@@ -31,6 +31,10 @@ namespace CSP.BL
                 client.Send(mail);
 
                 string[] before = Directory.GetFiles(folder, "*.eml");
+                foreach (Attachment attachment in mail.Attachments)
+                {
+                    attachment.ContentStream.Position = 0;
+                }
                 client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
                 client.PickupDirectoryLocation = folder;
                 client.Send(mail);
