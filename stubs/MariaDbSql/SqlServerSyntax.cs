@@ -1,8 +1,9 @@
 /*
  * Stand-in glue for SQL Server: an EF6 command interceptor, registered in Web.config, that lets
  * MariaDB (which replaces SQL Server here) run SQL written for SQL Server with the same meaning.
- * In commands that name [dbo]. tables it drops the [dbo]. prefix, turns [name] quoting into
- * `name`, GETDATE() - N (N days ago) into NOW() - INTERVAL N DAY and GETDATE() into NOW().
+ * In queries that name [dbo]. tables (GetAllStat's, run as a reader) it drops the [dbo]. prefix,
+ * turns [name] quoting into `name`, GETDATE() - N (N days ago) into NOW() - INTERVAL N DAY and
+ * GETDATE() into NOW().
  */
 using System.Data.Common;
 using System.Data.Entity.Infrastructure.Interception;
@@ -13,16 +14,6 @@ namespace MariaDbSql
     public class SqlServerSyntax : DbCommandInterceptor
     {
         public override void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
-        {
-            Rewrite(command);
-        }
-
-        public override void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
-        {
-            Rewrite(command);
-        }
-
-        public override void ScalarExecuting(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
         {
             Rewrite(command);
         }

@@ -22,6 +22,7 @@ mariadb-install-db --defaults-file="$RUN/my.cnf" --auth-root-authentication-meth
     || { cat "$RUN/install.log"; exit 1; }
 mariadbd --defaults-file="$RUN/my.cnf" < /dev/null > /dev/null 2>&1 &
 PID=$!
+echo $PID >> "$REPO/.run/csp.pids"
 
 for i in $(seq 1 150); do
     mariadb-admin --defaults-file="$RUN/my.cnf" -u root ping > /dev/null 2>&1 && break

@@ -25,6 +25,7 @@ $PG $BIN/initdb -D "$RUN/data" -U postgres --auth-local=trust --auth-host=scram-
 $PG $BIN/pg_ctl -D "$RUN/data" -l "$RUN/postgres.log" -w \
     -o "-p 5433 -k $RUN -c listen_addresses=127.0.0.1" start > /dev/null \
     || { cat "$RUN/postgres.log"; exit 1; }
+head -1 "$RUN/data/postmaster.pid" >> "$REPO/.run/csp.pids"
 
 PSQL="$PG $BIN/psql -h $RUN -p 5433 -v ON_ERROR_STOP=1 -q"
 $PSQL -U postgres -d postgres <<SQL

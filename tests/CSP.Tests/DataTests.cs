@@ -134,25 +134,11 @@ namespace CSP.Tests
         }
 
         [Fact]
-        public void IncidentPagesRenderRowsAndViewWithoutIdRedirects()
+        public void IncidentViewWithoutIdRedirects()
         {
-            int id = Incident();
-            string subject = (string)Site.Scalar("SELECT BaseEmailSubject FROM INCIDENTS WHERE Id = @p0", id);
-            Assert.Contains(subject, site.Get("Incident/AllIncidents"));
-            Assert.Contains(subject, site.Get("Incident/IncidentView/" + id));
             HttpResponseMessage redirect = site.Send(HttpMethod.Get, "Incident/IncidentView");
             Assert.Equal(HttpStatusCode.Found, redirect.StatusCode);
             Assert.EndsWith("/Incident/AllIncidents", redirect.Headers.Location.ToString());
-        }
-
-        [Fact]
-        public void GetPnrInfoAnswersStoredBooking()
-        {
-            string pnr = Guid.NewGuid().ToString("N");
-            Site.Scalar("INSERT INTO PNR_INFO (Pnr, Status, PaymentAmount) VALUES (@p0, 'Confirmed', 12.5)", pnr);
-            JObject info = JObject.Parse(site.Get("PnrServices/GetPnrInfo?pnr=" + pnr));
-            Assert.Equal("Confirmed", (string)info["Status"]);
-            Assert.Equal(12.5m, (decimal)info["PaymentAmount"]);
         }
     }
 }

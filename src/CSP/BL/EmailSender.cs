@@ -3,9 +3,12 @@
  * attachments, and keeps a copy of the sent message as an .eml file.
  */
 using CSP.Models;
+using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 
 namespace CSP.BL
@@ -17,7 +20,7 @@ namespace CSP.BL
             using (SmtpClient client = new SmtpClient())
             using (MailMessage mail = new MailMessage())
             {
-                mail.From = new MailAddress(((System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp")).From);
+                mail.From = new MailAddress(((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).From);
                 AddAddresses(mail.To, item.to);
                 AddAddresses(mail.CC, item.cc);
                 AddAddresses(mail.Bcc, item.bcc);
@@ -42,9 +45,9 @@ namespace CSP.BL
             }
         }
 
-        static void AddAddresses(MailAddressCollection list, string addresses)
+        private static void AddAddresses(MailAddressCollection list, string addresses)
         {
-            foreach (string address in (addresses ?? "").Split(new[] { ';', ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+            foreach (string address in (addresses ?? "").Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (address.Trim() != "")
                     list.Add(address.Trim());
