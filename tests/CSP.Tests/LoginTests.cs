@@ -71,8 +71,8 @@ namespace CSP.Tests
             Site site = Site.SignedIn();
             var pages = new Dictionary<string, string>
             {
-                { "App/Login", "name=\"otherInfo\"" }, { "App/Index", "App/LogOut" }, { "App/AllIncidents", "TestServices/GetAllIncidents" },
-                { "App/DragMessage", "IncidentServices/SaveNewIncident" }, { "App/IncidentView/" + id, "GetIncidentLogssByIncidentId" },
+                { "App/Login", "name=\"otherInfo\"" }, { "App/Index", "DashboardServices/GetToDoNotes" }, { "App/AllIncidents", "TestServices/GetAllIncidents" },
+                { "App/DragMessage", "IncidentServices/SaveNewIncident" }, { "App/IncidentView/" + id, "IncidentServices/SendMailViaApp" },
                 { "Home/Index", "Home" }, { "Home/About", "Your application description page." }, { "Incident/Index", "Incidents" },
                 { "Incident/AllIncidents", subject }, { "Incident/IncidentView/" + id, subject }, { "TestServices/Index", "Test services" },
                 { "TestManger/Index", "Test manager" }, { "Home/Contact", "Your contact page." }

@@ -39,18 +39,17 @@ namespace CSP.Tests
             return int.Parse(match.Groups[1].Value);
         }
 
-        // Signs in, makes an incident from a dragged .msg and opens its page, as the browser does.
+        // Signs in and makes an incident from a dragged .msg, as the browser does.
         static Site Incident(string subject, out JObject mail, out int id)
         {
             Site site = Site.SignedIn();
             mail = JObject.Parse(site.PostFile("IncidentServices/SaveOutlookMsg", "mail.msg", Msg(subject)));
             id = Number(@"^Incident ID: (\d+) Saved !$", site.Post("IncidentServices/SaveNewIncident",
                 new Dictionary<string, string> { { "Status", "Open" }, { "direction", "in" } }));
-            site.Get("App/IncidentView/" + id);
             return site;
         }
 
-        // Logs an incoming .msg against the session's incident; answers the log's file.
+        // Logs an incoming .msg against the session's incident, the one just made; answers the log's file.
         static string Log(Site site, string subject)
         {
             int log = Number(@"^IncidentLogID: (\d+) Saved !$", site.PostFile("IncidentServices/SaveOutlookMsgForLogging",
@@ -116,7 +115,7 @@ namespace CSP.Tests
         public void SendsReplyWithAttachment()
         {
             Site site = Incident("send " + Guid.NewGuid(), out JObject mail, out int id);
-            string refCode = Guid.NewGuid().ToString("N"), subject = "RE: " + refCode;
+            string refCode = Regex.Match(site.Get("App/IncidentView/" + id), @"var refCode = '(\d+)'").Groups[1].Value, subject = "RE: " + refCode;
             byte[] note = Encoding.ASCII.GetBytes("attached " + refCode);
             Assert.Equal("ok", site.PostFile("TestServices/UploadMailAttachments", "note.txt", note,
                 new Dictionary<string, string> { { "IncidentId", id.ToString() }, { "AttachmentRef", refCode } }));

@@ -37,7 +37,7 @@ namespace CSP.Controllers
                     string response = blProc.SaveNewIncidentLog(incidentLog, mailItemDetail);
                 }
 
-                Session["CurrentIncidentId"] = mailItemDetail.incidentId;
+                Session["IncidentId"] = mailItemDetail.incidentId;
                 
                 return mailItemDetail.responseString;
             }
