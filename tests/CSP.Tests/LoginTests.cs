@@ -83,6 +83,7 @@ namespace CSP.Tests
                 Assert.True(response.StatusCode == HttpStatusCode.OK, page.Key + ": " + response.StatusCode);
                 Assert.Contains(page.Value, Body(response));
             }
+            Assert.Contains("Signed in as 10001", site.Get("App/Index"));   // the home and contact pages keep who signed in
             HttpResponseMessage error = site.Send(HttpMethod.Get, "Incident/IncidentView/none");
             Assert.Equal(HttpStatusCode.InternalServerError, error.StatusCode);
             Assert.Contains("An error occurred", Body(error));

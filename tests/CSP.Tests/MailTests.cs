@@ -32,6 +32,17 @@ namespace CSP.Tests
             }
         }
 
+        static byte[] Eml(string subject)
+        {
+            return Encoding.UTF8.GetBytes("From: Ann Sender <ann@example.com>\r\nTo: To <to@example.com>\r\nCc: Cc <cc@example.com>\r\nSubject: " +
+                subject + "\r\nMIME-Version: 1.0\r\nContent-Type: text/html\r\n\r\n<p>html " + subject + "</p>\r\n");
+        }
+
+        static byte[] Mail(string file, string subject)
+        {
+            return file.EndsWith(".eml") ? Eml(subject) : Msg(subject);
+        }
+
         static int Number(string pattern, string answer)
         {
             Match match = Regex.Match(answer, pattern);
@@ -40,20 +51,20 @@ namespace CSP.Tests
         }
 
         // Signs in and makes an incident from a dragged .msg, as the browser does.
-        static Site Incident(string subject, out JObject mail, out int id)
+        static Site Incident(string subject, out JObject mail, out int id, string file = "mail.msg")
         {
             Site site = Site.SignedIn();
-            mail = JObject.Parse(site.PostFile("IncidentServices/SaveOutlookMsg", "mail.msg", Msg(subject)));
+            mail = JObject.Parse(site.PostFile("IncidentServices/SaveOutlookMsg", file, Mail(file, subject)));
             id = Number(@"^Incident ID: (\d+) Saved !$", site.Post("IncidentServices/SaveNewIncident",
                 new Dictionary<string, string> { { "Status", "Open" }, { "direction", "in" } }));
             return site;
         }
 
         // Logs an incoming .msg against the session's incident, the one just made; answers the log's file.
-        static string Log(Site site, string subject)
+        static string Log(Site site, string subject, string file = "reply.msg")
         {
             int log = Number(@"^IncidentLogID: (\d+) Saved !$", site.PostFile("IncidentServices/SaveOutlookMsgForLogging",
-                "reply.msg", Msg(subject), new Dictionary<string, string> { { "EmailDirection", "in" } }));
+                file, Mail(file, subject), new Dictionary<string, string> { { "EmailDirection", "in" } }));
             return (string)Site.Scalar("SELECT MSGFilePath FROM INCIDENT_LOGS WHERE ID = @p0", log);
         }
 
@@ -84,6 +95,19 @@ namespace CSP.Tests
             JObject reply = JObject.Parse(site.Get("IncidentServices/GetMailReplyInfoToReplyByIncidentId?incidentId=" + id));
             Assert.Equal("ann@example.com|Cc <cc@example.com>|Bcc <bcc@example.com>|" + subject + "|Dear Ann Sender, ",
                 string.Join("|", reply["to"], reply["cc"], reply["bcc"], reply["subject"], reply["body"]));
+        }
+
+        [Fact]
+        public void IncidentAndLogFromEml()
+        {
+            string subject = "eml " + Guid.NewGuid();
+            Site site = Incident(subject, out JObject mail, out int id, "mail.eml");
+            Assert.Equal(subject + "|ann@example.com|Ann Sender|To <to@example.com>|Cc <cc@example.com>|<p>html " + subject + "</p>",
+                string.Join("|", mail["mailSubject"], mail["SenderEmailAddress"], mail["senderName"], mail["toList"], mail["ccList"], ((string)mail["htmlBody"]).Trim()));
+            Assert.EndsWith(".eml", (string)mail["filePath"]);
+            string file = Log(site, "later " + subject, "reply.eml");
+            Assert.Equal(id + "|ann@example.com|To <to@example.com>", Site.Scalar("SELECT CONCAT(IncidentId, '|', EmailSender, '|', EmailTo) FROM INCIDENT_LOGS WHERE MSGFilePath = @p0 AND BaseEmailSubject = @p1", file, "later " + subject));
+            Assert.Contains("<p>html later " + subject + "</p>", (string)JObject.Parse(site.Get("IncidentServices/PreviewIncidentLogMsg?path=" + file))["htmlBody"]);
         }
 
         [Fact]

@@ -380,11 +380,11 @@ namespace CSP.BL
                         string mailSubject1 = eml2.Headers.Subject;
                         if (eml2.TextBody != null)
                         {
-                            response.body = Encoding.UTF8.GetString(eml2.TextBody.Body);
+                            response.body = eml2.TextBody.GetBodyAsText();
                         }
                         if (eml2.HtmlBody != null)
                         {
-                            response.htmlBody = Encoding.UTF8.GetString(eml2.HtmlBody.Body);
+                            response.htmlBody = eml2.HtmlBody.GetBodyAsText();
                         }
                     }
                     else if (ext.Contains(".msg"))
@@ -528,11 +528,11 @@ namespace CSP.BL
             }
         }
 
-        internal List<INCIDENT> GetRecentIncidents()
+        internal List<INCIDENT> GetRecentIncidents(int days)
         {
             try
             {
-                List<INCIDENT> res = DataProc.GetRecentIncidents();
+                List<INCIDENT> res = DataProc.GetRecentIncidents(days);
                 return res;
             }
             catch (Exception ex)
@@ -562,7 +562,7 @@ namespace CSP.BL
             {
                 return $"Unsupported file type";
             }
-            string pathNewFile = GenerateNewSpecificFileName(file.FileName, ".msg");
+            string pathNewFile = GenerateNewSpecificFileName(file.FileName, Path.GetExtension(file.FileName));
 
 
             string saveFolder = Path.GetDirectoryName(pathNewFile);
@@ -630,6 +630,11 @@ namespace CSP.BL
                     delegate
                     {
                         Logger.InfoLogDb($"Started Impersonating inside: TempProcessMsgFile()");
+                        if (Path.GetExtension(pathNewFile) == ".eml")
+                        {
+                            ReadEmlFile(pathNewFile, response);
+                            return;
+                        }
 
                         using (Storage.Message msg = new Storage.Message(pathNewFile, System.IO.FileAccess.Read))
                         {
@@ -681,7 +686,7 @@ namespace CSP.BL
                 {
                     throw new Exception("Unsupported file type");
                 }
-                response.filePath = GenerateNewSpecificFileName(file.FileName, ".msg");
+                response.filePath = GenerateNewSpecificFileName(file.FileName, Path.GetExtension(file.FileName));
                 //IMPERSONATE HERE
                 Logger.InfoLogDb($"Going to try: file.SaveAs() via Impersonating");
                 //Impersonate Here 08-02-2023
@@ -729,6 +734,17 @@ namespace CSP.BL
                     delegate
                     {
                         Logger.InfoLogDb($"Started Impersonating inside: ExtractMsgInfoToIncidentLog()");
+                        if (Path.GetExtension(response.filePath) == ".eml")
+                        {
+                            ReadEmlFile(response.filePath, response);
+                            item.BaseEmailSubject = response.mailSubject;
+                            item.EmailSender = response.SenderEmailAddress;
+                            item.EmailSenderName = response.senderName;
+                            item.EmailTo = response.toList;
+                            item.EmailCC = response.ccList;
+                            item.EmailBCC = response.bccList;
+                            return;
+                        }
                         using (MsgReader.Outlook.Storage.Message msg = new MsgReader.Outlook.Storage.Message(response.filePath, FileAccess.Read))
                         {
                             MsgReader.Outlook.Storage.Sender sender = msg.Sender;
@@ -763,13 +779,25 @@ namespace CSP.BL
 
         }
 
+        private static void ReadEmlFile(string path, AppResponseMsg response)
+        {
+            MsgReader.Mime.Message eml = MsgReader.Mime.Message.Load(new FileInfo(path));
+            response.mailSubject = eml.Headers.Subject;
+            response.SenderEmailAddress = eml.Headers.From.Address;
+            response.senderName = eml.Headers.From.DisplayName;
+            response.toList = string.Join("; ", eml.Headers.To.Select(a => a.Raw));
+            response.ccList = string.Join("; ", eml.Headers.Cc.Select(a => a.Raw));
+            response.bccList = string.Join("; ", eml.Headers.Bcc.Select(a => a.Raw));
+            response.htmlBody = eml.HtmlBody?.GetBodyAsText();
+        }
+
         private string GenerateNewSpecificFileName(string fileName, string extension)
         {
             try
             {
                 string newFileName = GetAppSetting("MsgFilePath") + Path.GetFileName(fileName).Replace(extension, "");
 
-                newFileName = newFileName + "_" + DateTime.Now.Second + DateTime.Now.Millisecond + extension;
+                newFileName = newFileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + extension;
                 return newFileName;
             }
             catch (Exception ex)

@@ -12,7 +12,6 @@ namespace CSP.Controllers
     {
         public ActionResult Index()
         {
-            Session["StaffId"] = "10000";
             return View();
         }
 
@@ -37,8 +36,6 @@ namespace CSP.Controllers
         public ActionResult Contact()
         {
             ViewBag.Message = "Your contact page.";
-            Session.Clear();
-            Session.Abandon();
 
             return View();
         }

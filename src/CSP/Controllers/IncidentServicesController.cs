@@ -102,6 +102,7 @@ namespace CSP.Controllers
             }
             catch (Exception ex)
             {
+                Logger.Error(ex);
                 return "error";
             }
         }
@@ -132,6 +133,7 @@ namespace CSP.Controllers
             }
             catch (Exception ex)
             {
+                Logger.Error(ex);
                 return "error";
             }
         }

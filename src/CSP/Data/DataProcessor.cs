@@ -297,7 +297,7 @@ namespace CSP.Data
         {
             try
             {
-                var list = db.ATTACHMENTS.Where(s => s.IncidentId == incidentId).OrderBy(s=>s.Id).ToList();
+                var list = db.ATTACHMENTS.Where(s => s.IncidentId == incidentId && s.Type == type).OrderBy(s=>s.Id).ToList();
                 return list;
             }
             catch (Exception ex)
@@ -366,9 +366,9 @@ namespace CSP.Data
             }
         }
 
-        internal List<INCIDENT> GetRecentIncidents()
+        internal List<INCIDENT> GetRecentIncidents(int days)
         {
-            DateTime dt = DateTime.Now.Date;
+            DateTime dt = DateTime.Now.Date.AddDays(1 - days);
             try
             {
                 var list = db.INCIDENTS.Where(s=>s.CreatedDate > dt ).OrderBy(s => s.Id).ToList();

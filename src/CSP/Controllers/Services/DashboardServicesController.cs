@@ -40,7 +40,7 @@ namespace CSP.Controllers.Services
         {
             try
             {
-                List<INCIDENT> recentIncidents = blProc.GetRecentIncidents();
+                List<INCIDENT> recentIncidents = blProc.GetRecentIncidents(days);
 
                 string jsonRecentIncidents = JsonConvert.SerializeObject(recentIncidents);
 
