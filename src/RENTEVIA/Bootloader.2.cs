@@ -114,7 +114,7 @@ namespace RENTEVIA
                     if (rs232_read(ref PortRS232, ref writeArray) != -1)
                     {
                         int LenKey = 128;
-                        long ile = (long)(bufSize / LenKey);
+                        long ile = (long)((bufSize + LenKey - 1) / LenKey);
                         long stepup = -LenKey;
                         short lenTab;
                         long j = 0;
@@ -233,7 +233,7 @@ namespace RENTEVIA
                     if (rs232_read(ref PortRS232, ref writeArray) != -1)
                     {
                         int LenKey = 128;
-                        long ile = (long)(bufSize / LenKey);
+                        long ile = (long)((bufSize + LenKey - 1) / LenKey);
                         long stepup = -LenKey;
                         short lenTab;
                         long j = 0;
@@ -334,7 +334,6 @@ namespace RENTEVIA
 
         public void LoadHexBin(string fileName, out byte[] byteArrayy, out long bufSize)
         {
-            int byteArrayIndex=0;
             
             bufSize = 0;
             byteArrayy = null;
@@ -429,6 +428,11 @@ namespace RENTEVIA
                             buffLen -= dataLen * 2;
                             break;
                         case 4:/*high addr*/
+                            highaddr = uint.Parse(hex.Substring(buffIndex, 4), System.Globalization.NumberStyles.HexNumber);//high addr
+                            highaddr <<= 16;
+                            buffIndex += dataLen * 2;
+                            buffLen -= dataLen * 2;
+                            break;
                         default:/*nieobsługiwane wpisy*/
                             buffIndex += dataLen * 2;
                             buffLen -= dataLen * 2;
@@ -450,6 +454,7 @@ namespace RENTEVIA
                 } while (buffLen > 0);
                 bufSize = highaddrTmp;
                 byteArrayy = new byte[bufSize];
+                for (int i = 0; i < bufSize; i++) byteArrayy[i] = 255;
                 /*druga petla z wprowadzenim danych*/
                         buffIndex = 0;
                         buffLen = lenFile;
@@ -486,8 +491,8 @@ namespace RENTEVIA
                                     if (dataLen != 0)
                                     do
                                     {
-                                        byteArrayy[byteArrayIndex] = Byte.Parse(hex.Substring(buffIndex, 2), System.Globalization.NumberStyles.HexNumber);
-                                        byteArrayIndex++;
+                                        byteArrayy[highaddr + lowaddr] = Byte.Parse(hex.Substring(buffIndex, 2), System.Globalization.NumberStyles.HexNumber);
+                                        lowaddr++;
                                         buffIndex += 2;
                                         buffLen -= 2;
                                     }while(--dataLen>0);
@@ -502,6 +507,11 @@ namespace RENTEVIA
                                     buffLen -= dataLen * 2;
                                     break;
                                 case 4:/*high addr*/
+                                    highaddr = uint.Parse(hex.Substring(buffIndex, 4), System.Globalization.NumberStyles.HexNumber);//high addr
+                                    highaddr <<= 16;
+                                    buffIndex += dataLen * 2;
+                                    buffLen -= dataLen * 2;
+                                    break;
                                 default:/*nieobsługiwane wpisy*/
                                     buffIndex += dataLen * 2;
                                     buffLen -= dataLen * 2;

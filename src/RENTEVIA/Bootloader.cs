@@ -105,7 +105,7 @@ namespace RENTEVIA
 					if (rs232_read(ref PortRS232, device_ver) != -1)  // komunikat timeout
 					{
 						int packet_size = 128;
-						long packets = bufSize / packet_size;
+						long packets = (bufSize + packet_size - 1) / packet_size;
 						long off_set = -packet_size;
 						short adres = 0;
 						long ind_byte = 0;
@@ -222,7 +222,7 @@ namespace RENTEVIA
 					if (rs232_read(ref PortRS232, device_ver) != -1)  // komunikat timeout
 					{
 						int packet_size = 128;
-						long packets = bufSize / packet_size;
+						long packets = (bufSize + packet_size - 1) / packet_size;
 						long off_set = -packet_size;
 						short adres = 0;
 						long ind_byte = 0;
@@ -336,7 +336,6 @@ namespace RENTEVIA
 			uint segment;
 			long datalength;
 			int indexStart;
-			int indexStart1 = 0;//licznik w buforze
 
 			byteArrayy = null;
 			bufSize = 0;
@@ -428,6 +427,11 @@ namespace RENTEVIA
 								indx -= (data_in_line * 2);
 								break;
 							case 4:
+								segment = UInt32.Parse(text.Substring(indexStart, 4), System.Globalization.NumberStyles.HexNumber);
+								segment <<= 16;
+								indexStart += (data_in_line * 2);
+								indx -= (data_in_line * 2);
+								break;
 							default://nie istotny typ linii
 								indexStart += (data_in_line * 2);
 								indx -= (data_in_line * 2);
@@ -450,6 +454,7 @@ namespace RENTEVIA
 
 					bufSize = enddatax;
 					byteArrayy = new byte[bufSize];
+					for (int i = 0; i < bufSize; i++) byteArrayy[i] = 255;
 					indexStart = 0;
 					indx = datalength;
 					segment = 0;
@@ -475,8 +480,8 @@ namespace RENTEVIA
 								if (data_in_line != 0)
 									do
 									{
-										byteArrayy[indexStart1] = byte.Parse(text.Substring(indexStart, 2), System.Globalization.NumberStyles.HexNumber);
-										indexStart1++;
+										byteArrayy[segment + adrr] = byte.Parse(text.Substring(indexStart, 2), System.Globalization.NumberStyles.HexNumber);
+										adrr++;
 										indexStart += 2;
 										indx -= 2;
 									} while (--data_in_line > 0);
@@ -491,6 +496,11 @@ namespace RENTEVIA
 								indx -= (data_in_line * 2);
 								break;
 							case 4:
+								segment = UInt32.Parse(text.Substring(indexStart, 4), System.Globalization.NumberStyles.HexNumber);
+								segment <<= 16;
+								indexStart += (data_in_line * 2);
+								indx -= (data_in_line * 2);
+								break;
 							default://nie istotny typ linii
 								indexStart += (data_in_line * 2);
 								indx -= (data_in_line * 2);

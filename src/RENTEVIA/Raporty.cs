@@ -90,7 +90,7 @@ namespace RENTEVIA
                 rc = -1;
 
             checksum = (byte)(checksum + 2);
-            if (rs232_read(ref PortRS232, ref response) == 0)
+            if (rc == 0 && rs232_read(ref PortRS232, ref response) == 0)
             {
                 if (response[0] == checksum)
                     rc = 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -91,6 +92,21 @@ namespace RENTEVIA.Tests
             bootloader.LoadHexBin(hex, out image, out size);
             bootloader.szyfrowanie(ref image, out encrypted, ref size);
             Assert.Equal(encrypted, Saved(saved));
+        }
+
+        // Records land at their addresses, past 64 KiB through an extended linear address record; gaps stay erased.
+        [Fact]
+        public void WymianaFW_ObrazWedlugAdresowRekordow()
+        {
+            byte[] low = Random(20, 6), high = Random(20, 7), image;
+            string hex = Path.Combine(Path.GetTempPath(), "fw_adresy.hex");
+            File.WriteAllText(hex, Hex.Line(0, 0x100, low) + Hex.Line(4, 0, new byte[] { 0, 1 }) + Hex.Line(0, 0x20, high) + Hex.Line(1, 0, new byte[0]));
+            long size;
+            new Bootloader().LoadHexBin(hex, out image, out size);
+            Assert.Equal(0x10034, size);
+            Assert.Equal(low, image.Skip(0x100).Take(20));
+            Assert.Equal(high, image.Skip(0x10020).Take(20));
+            Assert.Equal(new byte[] { 255, 255 }, new[] { image[0], image[0x10000] });
         }
 
         [Fact]
