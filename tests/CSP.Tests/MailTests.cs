@@ -50,7 +50,7 @@ namespace CSP.Tests
             return int.Parse(match.Groups[1].Value);
         }
 
-        // Signs in and makes an incident from a dragged .msg, as the browser does.
+        // Signs in and makes an incident from a dragged .msg or .eml, as the browser does.
         static Site Incident(string subject, out JObject mail, out int id, string file = "mail.msg")
         {
             Site site = Site.SignedIn();
@@ -60,7 +60,7 @@ namespace CSP.Tests
             return site;
         }
 
-        // Logs an incoming .msg against the session's incident, the one just made; answers the log's file.
+        // Logs an incoming .msg or .eml against the session's incident, the one just made; answers the log's file.
         static string Log(Site site, string subject, string file = "reply.msg")
         {
             int log = Number(@"^IncidentLogID: (\d+) Saved !$", site.PostFile("IncidentServices/SaveOutlookMsgForLogging",
