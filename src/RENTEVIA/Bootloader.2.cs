@@ -53,10 +53,10 @@ namespace RENTEVIA
             encyptarrayIndex = 0;
 
             a = 0;
-            ile = (long)(bufSize / 128);
-            ile *= 128;
-            if (bufSize % 128 != 0)
-                ile += 128;
+            ile = bufSize / LenKey;
+            ile *= LenKey;
+            if (bufSize % LenKey != 0)
+                ile += LenKey;
             encyptarray = new byte[ile];
 
             while (a < bufSize)
@@ -79,7 +79,6 @@ namespace RENTEVIA
                 key = (byte )KeyIndex;
                 encyptarrayIndex += LenKey;
             }
-            return;
         }
         public int FlashWrite(ref System.IO.Ports.SerialPort PortRS232, ref byte[] byteArrayy, ref long bufSize, ref ToolStripProgressBar progres, ref ToolStripStatusLabel status)
         {
@@ -114,14 +113,14 @@ namespace RENTEVIA
                     if (rs232_read(ref PortRS232, ref writeArray) != -1)
                     {
                         int LenKey = 128;
-                        long ile = (long)((bufSize + LenKey - 1) / LenKey);
+                        long ile = (bufSize + LenKey - 1) / LenKey;
                         long stepup = -LenKey;
                         short lenTab;
                         long j = 0;
                         progres.Minimum = 0;
                         progres.Value = 0;
                         progres.Maximum = (int)ile;
-                        status.Text = ((int)((double)((double)progres.Value / (double)progres.Maximum) * 100)).ToString() + " %";
+                        status.Text = ((int)((double)progres.Value / progres.Maximum * 100)).ToString() + " %";
                         int retrans = 5;
                         while (true)
                         {
@@ -133,7 +132,7 @@ namespace RENTEVIA
                                     retrans = 5;
                                     stepup += LenKey;
                                     progres.PerformStep();
-                                    status.Text = ((int)((double)((double)progres.Value / (double)progres.Maximum) * 100)).ToString() + " %";
+                                    status.Text = ((int)((double)progres.Value / progres.Maximum * 100)).ToString() + " %";
                                     status.PerformClick();
                                     if (j >= bufSize)/*koniec*/
                                     {
@@ -233,14 +232,14 @@ namespace RENTEVIA
                     if (rs232_read(ref PortRS232, ref writeArray) != -1)
                     {
                         int LenKey = 128;
-                        long ile = (long)((bufSize + LenKey - 1) / LenKey);
+                        long ile = (bufSize + LenKey - 1) / LenKey;
                         long stepup = -LenKey;
                         short lenTab;
                         long j = 0;
                         progres.Minimum = 0;
                         progres.Value = 0;
                         progres.Maximum = (int)ile;
-                        status.Text = ((int)((double)((double)progres.Value / (double)progres.Maximum) * 100)).ToString() + " %";
+                        status.Text = ((int)((double)progres.Value / progres.Maximum * 100)).ToString() + " %";
                         int retrans = 5;
                         while (true)
                         {
@@ -259,7 +258,7 @@ namespace RENTEVIA
                                     retrans = 5;
                                     stepup += LenKey;
                                     progres.PerformStep();
-                                    status.Text = ((int)((double)((double)progres.Value / (double)progres.Maximum) * 100)).ToString() + " %";
+                                    status.Text = ((int)((double)progres.Value / progres.Maximum * 100)).ToString() + " %";
                                     status.PerformClick();
                                     if (j >= bufSize)/*koniec*/
                                     {

@@ -43,14 +43,13 @@ namespace RENTEVIA
 		{
 			byte xortab_dat = 165;
 			int packet_size = 128;
-			long packets = bufSize / packet_size;
 			long i = 0;
 			long j = 0;
-			long lengthtoinrease = bufSize / 128;
-			lengthtoinrease *= 128;
-			if ((bufSize % 128) != 0)
+			long lengthtoinrease = bufSize / packet_size;
+			lengthtoinrease *= packet_size;
+			if ((bufSize % packet_size) != 0)
 			{
-				lengthtoinrease += 128;
+				lengthtoinrease += packet_size;
 			}
 
 			encyptarray = new byte[lengthtoinrease];
