@@ -61,22 +61,22 @@ namespace RENTEVIA
 
             while (a < bufSize)
             {
-                int KeyIndex=0;
+                int packetSum=0;
                 for (a = encyptarrayIndex; a < encyptarrayIndex + LenKey && a < bufSize; ++a)
                 {
                     encyptarray[a] = (byte)(byteArrayy[a] ^ xortab[a & 0x7f] ^ key);
-                    KeyIndex += encyptarray[a];
+                    packetSum += encyptarray[a];
                 }
                 if (a ==  bufSize)
                 {
                     for (; a < encyptarrayIndex + LenKey; ++a)
                     {
                         encyptarray[a] = (byte)(0xff ^ xortab[a & 0x7f] ^ key);
-                        KeyIndex += encyptarray[a];
+                        packetSum += encyptarray[a];
                     }
                 }
                
-                key = (byte )KeyIndex;
+                key = (byte )packetSum;
                 encyptarrayIndex += LenKey;
             }
         }
@@ -109,13 +109,13 @@ namespace RENTEVIA
                 if (response[0] == '>')
                 {
                     rs232_write(ref PortRS232, (byte)'<');
-                    byte[] writeArray = new byte[5];
-                    if (rs232_read(ref PortRS232, ref writeArray) != -1)
+                    byte[] deviceVer = new byte[5];
+                    if (rs232_read(ref PortRS232, ref deviceVer) != -1)
                     {
                         int LenKey = 128;
                         long ile = (bufSize + LenKey - 1) / LenKey;
                         long stepup = -LenKey;
-                        short lenTab;
+                        short packetNo;
                         long j = 0;
                         progres.Minimum = 0;
                         progres.Value = 0;
@@ -124,10 +124,10 @@ namespace RENTEVIA
                         int retrans = 5;
                         while (true)
                         {
-                            byte[] writeArray2 = new byte[1];
-                            if (rs232_read(ref PortRS232, ref writeArray2) != -1)
+                            byte[] goResponse = new byte[1];
+                            if (rs232_read(ref PortRS232, ref goResponse) != -1)
                             {
-                                if (writeArray2[0] == '!')
+                                if (goResponse[0] == '!')
                                 {
                                     retrans = 5;
                                     stepup += LenKey;
@@ -152,23 +152,23 @@ namespace RENTEVIA
                                     PortRS232.ReadTimeout = timeOut;
                                     return -1;
                                 }
-                                lenTab = (short)(stepup / LenKey);
-                                rs232_write(ref PortRS232, (byte)(lenTab >> 8));
-                                rs232_write(ref PortRS232, (byte)(lenTab));
-                                byte key = 0;
+                                packetNo = (short)(stepup / LenKey);
+                                rs232_write(ref PortRS232, (byte)(packetNo >> 8));
+                                rs232_write(ref PortRS232, (byte)(packetNo));
+                                byte checksum = 0;
                                 for (j = stepup; j < stepup + LenKey && j < bufSize; ++j)
                                 {
                                     rs232_write(ref PortRS232, byteArrayy[j]);
-                                    key += byteArrayy[j];
+                                    checksum += byteArrayy[j];
                                 }
                                 if (j == bufSize)
                                     for (; j < stepup + LenKey; ++j)
                                     {
                                         rs232_write(ref PortRS232, 0xff);
-                                        key += 0xff;
+                                        checksum += 0xff;
                                     }
                                 PortRS232.DiscardInBuffer();
-                                rs232_write(ref PortRS232, key);
+                                rs232_write(ref PortRS232, checksum);
                             }
                             else
                             {
@@ -228,13 +228,13 @@ namespace RENTEVIA
                 if (response[0] == '>')
                 {
                     rs232_write(ref PortRS232, (byte)'<');
-                    byte[] writeArray = new byte[5];
-                    if (rs232_read(ref PortRS232, ref writeArray) != -1)
+                    byte[] deviceVer = new byte[5];
+                    if (rs232_read(ref PortRS232, ref deviceVer) != -1)
                     {
                         int LenKey = 128;
                         long ile = (bufSize + LenKey - 1) / LenKey;
                         long stepup = -LenKey;
-                        short lenTab;
+                        short packetNo;
                         long j = 0;
                         progres.Minimum = 0;
                         progres.Value = 0;
@@ -250,10 +250,10 @@ namespace RENTEVIA
                             System.Threading.Thread.Sleep(200);
                             PortRS232.DtrEnable = true;
                         
-                            byte[] writeArray2 = new byte[1];
-                            if (rs232_read(ref PortRS232, ref writeArray2) != -1)
+                            byte[] goResponse = new byte[1];
+                            if (rs232_read(ref PortRS232, ref goResponse) != -1)
                             {
-                                if (writeArray2[0] == '!')
+                                if (goResponse[0] == '!')
                                 {
                                     retrans = 5;
                                     stepup += LenKey;
@@ -283,23 +283,23 @@ namespace RENTEVIA
                                     PortRS232.ReadTimeout = timeOut;
                                     return -1;
                                 }
-                                lenTab = (short)(stepup / LenKey);
-                                rs232_write(ref PortRS232, (byte)(lenTab >> 8));
-                                rs232_write(ref PortRS232, (byte)(lenTab));
-                                byte key = 0;
+                                packetNo = (short)(stepup / LenKey);
+                                rs232_write(ref PortRS232, (byte)(packetNo >> 8));
+                                rs232_write(ref PortRS232, (byte)(packetNo));
+                                byte checksum = 0;
                                 for (j = stepup; j < stepup + LenKey && j < bufSize; ++j)
                                 {
                                     rs232_write(ref PortRS232, byteArrayy[j]);
-                                    key += byteArrayy[j];
+                                    checksum += byteArrayy[j];
                                 }
                                 if (j == bufSize)
                                     for (; j < stepup + LenKey; ++j)
                                     {
                                         rs232_write(ref PortRS232, 0xff);
-                                        key += 0xff;
+                                        checksum += 0xff;
                                     }
                                 PortRS232.DiscardInBuffer();
-                                rs232_write(ref PortRS232, key);
+                                rs232_write(ref PortRS232, checksum);
                             }
                             else
                             {
@@ -341,8 +341,8 @@ namespace RENTEVIA
                 MessageBox.Show("Brak pliku");
                 return;
             }
-            FileInfo fileFileInfo = new FileInfo(fileName);
-            string fileTyp = fileFileInfo.Extension;
+            FileInfo fileInfo = new FileInfo(fileName);
+            string fileTyp = fileInfo.Extension;
             Stream fileStream;
             
             if (fileTyp == ".she")
@@ -351,7 +351,7 @@ namespace RENTEVIA
                 try
                 {
                     StreamReader streamReader = new StreamReader(fileStream);
-                    bufSize = fileFileInfo.Length;
+                    bufSize = fileInfo.Length;
                     byteArrayy = new byte[bufSize];
                     fileStream.Read(byteArrayy, 0, (int)bufSize);
                     streamReader.Close();
@@ -370,7 +370,7 @@ namespace RENTEVIA
                 {
                     StreamReader streamReader = new StreamReader(fileStream);
                     hex = streamReader.ReadToEnd();/*wczytanie pliku*/
-                    lenFile = fileFileInfo.Length;/*dlugosc pliku*/
+                    lenFile = fileInfo.Length;/*dlugosc pliku*/
                     streamReader.Close();
                 }
                 catch (Exception exc)
@@ -381,7 +381,7 @@ namespace RENTEVIA
                 int buffIndex = 0;
                 long buffLen = lenFile;
                 uint highaddr = 0;
-                uint highaddrTmp = 0;
+                uint endAddr = 0;
                 do
                 {
                     byte dataLen;
@@ -412,8 +412,8 @@ namespace RENTEVIA
                     switch (recType)
                     {
                         case 0:/*data0*/
-                            if (highaddrTmp < highaddr + lowaddr + dataLen)
-                                highaddrTmp = highaddr + lowaddr + dataLen;
+                            if (endAddr < highaddr + lowaddr + dataLen)
+                                endAddr = highaddr + lowaddr + dataLen;
                             buffIndex += dataLen * 2;
                             buffLen -= dataLen * 2;
                             break;
@@ -451,7 +451,7 @@ namespace RENTEVIA
                         buffLen--;
                     }
                 } while (buffLen > 0);
-                bufSize = highaddrTmp;
+                bufSize = endAddr;
                 byteArrayy = new byte[bufSize];
                 for (int i = 0; i < bufSize; i++) byteArrayy[i] = 255;
                 /*druga petla z wprowadzenim danych*/
