@@ -161,9 +161,9 @@ namespace CSP.Controllers
         {
             try
             {
-                string xx = blProc.OpenIncidentLogMsg(path, IncidentId);
+                string response = blProc.OpenIncidentLogMsg(path, IncidentId);
 
-                return xx;
+                return response;
             }
             catch (Exception ex)
             {
@@ -216,9 +216,6 @@ namespace CSP.Controllers
                     
 
                     Session["AttachmentRef"] = DateTime.Now.ToString("yyMMddHHmmssfff");
-
-                    string uodtd = Session["AttachmentRef"].ToString();
-
                 }
 
                 return response;
