@@ -328,8 +328,6 @@ namespace CSP.BL
 
                 Microsoft.Office.Interop.Outlook.Application application = new Microsoft.Office.Interop.Outlook.Application();
                 Microsoft.Office.Interop.Outlook.MailItem msg = (Microsoft.Office.Interop.Outlook.MailItem)(application.Session.OpenSharedItem(destPath));
-                
-                string mailSubject = msg.Subject;
 
                 msg.Display();
                 return $"Opened";
@@ -375,16 +373,15 @@ namespace CSP.BL
                     if (ext.Contains(".eml"))
                     {
                         FileInfo emlFile = new FileInfo(destPath);
-                        MsgReader.Mime.Message eml2 = MsgReader.Mime.Message.Load(emlFile);
+                        MsgReader.Mime.Message eml = MsgReader.Mime.Message.Load(emlFile);
 
-                        string mailSubject1 = eml2.Headers.Subject;
-                        if (eml2.TextBody != null)
+                        if (eml.TextBody != null)
                         {
-                            response.body = eml2.TextBody.GetBodyAsText();
+                            response.body = eml.TextBody.GetBodyAsText();
                         }
-                        if (eml2.HtmlBody != null)
+                        if (eml.HtmlBody != null)
                         {
-                            response.htmlBody = eml2.HtmlBody.GetBodyAsText();
+                            response.htmlBody = eml.HtmlBody.GetBodyAsText();
                         }
                     }
                     else if (ext.Contains(".msg"))
@@ -638,27 +635,9 @@ namespace CSP.BL
 
                         using (Storage.Message msg = new Storage.Message(pathNewFile, System.IO.FileAccess.Read))
                         {
-                            Storage.Sender sender = msg.Sender;
-                            DateTime? sent = msg.SentOn?.DateTime;
-
-                            string toEmail = msg.GetEmailRecipients(RecipientType.To, false, false);
-                            string ccString = msg.GetEmailRecipients(RecipientType.Cc, false, false);
-                            string subject = msg.Subject;
-                            string body = msg.BodyHtml;
-
                             response.mailSubject = msg.Subject;
                             response.SenderEmailAddress = msg.Sender.Email;
                             response.senderName = msg.Sender.DisplayName;
-
-                            List<MsgReader.Outlook.Storage.Recipient> recipientList = msg.Recipients;
-                            string allEmails = "";
-                            foreach (var item in recipientList)
-                            {
-                                allEmails += item.Email + ",";                       
-                            }
-
-                            var Recipient1 = msg.Recipients.FirstOrDefault();
-                            RecipientType? Recipient1Type = Recipient1?.Type;
 
                             response.toList = msg.GetEmailRecipients(RecipientType.To, false, false);
                             response.ccList = msg.GetEmailRecipients(RecipientType.Cc, false, false);
@@ -747,9 +726,6 @@ namespace CSP.BL
                         }
                         using (MsgReader.Outlook.Storage.Message msg = new MsgReader.Outlook.Storage.Message(response.filePath, FileAccess.Read))
                         {
-                            MsgReader.Outlook.Storage.Sender sender = msg.Sender;
-                            DateTime? sent = msg.SentOn?.DateTime;
-
                             response.mailSubject = msg.Subject;
                             response.SenderEmailAddress = msg.Sender.Email;
                             response.senderName = msg.Sender.DisplayName;
