@@ -115,13 +115,11 @@ namespace CSP.Controllers.Services
                 var fileCol = Request.Files;
                 String IncidentId = Request.Params["IncidentId"];
 
-                string inc_Id = IncidentId;
-
                 for (int i = 0; i < fileCol.Count; i++)
                 {
                     var file = fileCol[i];
 
-                    blProc.SaveFile(file, inc_Id, Session["StaffId"].ToString());
+                    blProc.SaveFile(file, IncidentId, Session["StaffId"].ToString());
 
                 }
 
@@ -142,15 +140,13 @@ namespace CSP.Controllers.Services
                 var fileCol = Request.Files;
                 String IncidentId = Request.Params["IncidentId"];
 
-                string inc_Id = IncidentId;
-
                 String AttachmentRef = Request.Params["AttachmentRef"];
 
                 for (int i = 0; i < fileCol.Count; i++)
                 {
                     var file = fileCol[i];
 
-                    blProc.SaveFileTemp(file, inc_Id,AttachmentRef, Session["StaffId"].ToString());
+                    blProc.SaveFileTemp(file, IncidentId,AttachmentRef, Session["StaffId"].ToString());
 
                 }
 
